@@ -236,7 +236,7 @@ namespace XiakeEx
             PracticeDataNode node = go.transform.parent.GetComponent<PracticeDataNode>();
             s_LastSkillNode = node;
 
-            if (CfgMain.AppendSkillAera && node.SkillData.m_SkillType == NpcSkill.SkillType.Ability)
+            if (CfgMain.AppendSkillAera && node.SkillData?.m_SkillType == NpcSkill.SkillType.Ability)
             {
                 // 補追加招式 (NpcRoutine)x 的 m_Skillx 治療
                 NpcRoutine rt = (NpcRoutine)node.SkillData;
