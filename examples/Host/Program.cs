@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Heluo.Wulin;
-using Heluo.Wulin.UI;
 using UnityEngine;
 
 namespace XiakeEx.Host
@@ -32,11 +31,7 @@ namespace XiakeEx.Host
                     World.EnterBattle();
                     return;
                 case "Hover":
-                    UICharacter ui = Game.UI.Get<UICharacter>();
-                    if (ui.m_CtrlCharacter == null) ui.Show(GameEngine.GetTeamList()[0]);
-                    string sList = "m_" + a[1] + (a[1] == "Talent" ? "lList" : "List");
-                    List<WgGroupSkill> ls = (List<WgGroupSkill>)CommFunc.GetPriField(ui, sList);
-                    ls[int.Parse(a[2])].Name.Hover(a.Length < 4 || a[3] != "0");
+                    World.Hover(a[1], int.Parse(a[2]), a.Length < 4 || a[3] != "0");
                     return;
                 case "Click":
                     GameEngine.GetPlayerFSM().MoveTo(new Vector3(float.Parse(a[1]), float.Parse(a[2]), float.Parse(a[3])));

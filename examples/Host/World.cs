@@ -99,8 +99,8 @@ namespace XiakeEx.Host
             AddMap(1234, "洛陽", null).Pos = new Vector3(10, 0, 20);
             Game.MapID.GetMapIDNode("M0012_34").AngleY = 90;
             AddMap(2000, "少林寺", "Q002");
-            AddQuest("BQ01", "山寨風雲", ConditionKind.Quest, "Q001");
-            AddQuest("BQ02", "武林大會", ConditionKind.Priority, "Q001");
+            AddQuest("BQ01", "武林大會", ConditionKind.Priority, "Q001");
+            AddQuest("BQ02", "山寨風雲", ConditionKind.Quest, "Q001");
             AddQuest("BQ03", "少林論武", ConditionKind.Quest, "Q002");
             AddQuest("BQ04", "西湖夜話", ConditionKind.Quest, "Q001");
             MissionStatus.m_instance.m_CollectionQuestList.Add("BQ04");
@@ -177,6 +177,19 @@ namespace XiakeEx.Host
                 if (bTeam) BattleControl.instance.m_teamExploitsList.Add(new BattleExploits { iNpcID = cd.iNpcID });
             }
             UnitControl.selectedUnit = UnitControl.m_UnitList[0];
+        }
+
+        /// <summary>
+        /// A skill slot of the character screen (Martial, Neigong or Talent) hovered or left; the
+        /// screen is opened on the team leader if it is closed.
+        /// </summary>
+        public static void Hover(string sList, int nIdx, bool isOver)
+        {
+            UICharacter ui = Game.UI.Get<UICharacter>();
+            if (ui.m_CtrlCharacter == null) ui.Show(GameEngine.GetTeamList()[0]);
+            string sField = "m_" + sList + (sList == "Talent" ? "lList" : "List");
+            List<WgGroupSkill> ls = (List<WgGroupSkill>)CommFunc.GetPriField(ui, sField);
+            ls[nIdx].Name.Hover(isOver);
         }
 
         static CharacterData AddNpc(List<NpcDataNode> lsNode, int iID, string sName, string sModel, eNPCType type, int iHP, int iMP)

@@ -148,13 +148,13 @@ namespace Heluo.Wulin.UI
             MapTalkTypeNode node = Game.MapTalkData.GetMapTalkTypeNode(sTalkGroupID);
             if (node == null) return;
             List<string> ls = node.m_MapTalkNodeList.ConvertAll(n => n.m_strManager);
-            SetTalkData(string.Join("--\r\n", ls));
+            SetTalkData(string.Join("--\n", ls));
         }
 
         public void SetTalkData(string sTalk)
         {
             m_strShow = sTalk;
-            Console.WriteLine("[Talk]\r\n" + sTalk);
+            Console.WriteLine("[Talk]\n" + sTalk);
         }
     }
 
