@@ -67,13 +67,8 @@ namespace Heluo.Wulin.UI
 
         public void UpdateCaracterData()
         {
-            PropertyBaseShow(m_CurCaraData);
-        }
-
-        static void PropertyBaseShow(CharacterData cd)
-        {
-            Console.WriteLine("{0} HP {1} / MP {2}", cd._NpcDataNode.m_strNpcName,
-                cd.GetTotalProperty().Get(CharacterData.PropertyType.HP), cd.GetTotalProperty().Get(CharacterData.PropertyType.MP));
+            Console.WriteLine("{0} HP {1} / MP {2}", m_CurCaraData._NpcDataNode.m_strNpcName,
+                m_CurCaraData.GetTotalProperty().Get(CharacterData.PropertyType.HP), m_CurCaraData.GetTotalProperty().Get(CharacterData.PropertyType.MP));
         }
     }
 
