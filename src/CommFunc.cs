@@ -400,8 +400,10 @@ namespace XiakeEx
                     return "";
                 }
 
-                StreamReader sr = new StreamReader(ResStream, Encoding.Default);
-                return sr.ReadToEnd();
+                using (StreamReader sr = new StreamReader(ResStream, Encoding.Default))
+                {
+                    return sr.ReadToEnd();
+                }
             }
             catch (Exception)
             {
@@ -499,7 +501,7 @@ namespace XiakeEx
         }
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Unicode)]
-        private static extern long WritePrivateProfileString(string strAppName, string strKeyName, string strKeyValue, string strFileName);
+        private static extern int WritePrivateProfileString(string strAppName, string strKeyName, string strKeyValue, string strFileName);
 
         public static long SetINI(string KeyName, object lpValue)
         {

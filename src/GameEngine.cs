@@ -408,10 +408,10 @@ namespace XiakeEx
                 if (ls[i].Equals(tag))
                 {
                     int nNextIdx = bIsNext ? i + 1 : i - 1;
-                    // Both directions fall back to index 0 at the ends. Stepping back from the
-                    // first item returns the first item itself, not the last. If the tag is not in
-                    // the list, default(T) is returned.
-                    if (nNextIdx >= ls.Count || nNextIdx < 0) { nNextIdx = 0; }
+                    // Both directions wrap around: past the last item to the first, back from the
+                    // first to the last. If the tag is not in the list, default(T) is returned.
+                    if (nNextIdx >= ls.Count) { nNextIdx = 0; }
+                    if (nNextIdx < 0) { nNextIdx = ls.Count - 1; }
                     tagNext = ls[nNextIdx];
 
                     break;

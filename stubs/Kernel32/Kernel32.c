@@ -147,7 +147,7 @@ int GetPrivateProfileString(const wchar *app, const wchar *key, const wchar *def
     return n;
 }
 
-long long WritePrivateProfileString(const wchar *app, const wchar *key, const wchar *value, const wchar *file)
+int WritePrivateProfileString(const wchar *app, const wchar *key, const wchar *value, const wchar *file)
 {
     char *sec = to_utf8(app), *name = to_utf8(key), *val = to_utf8(value), *path = to_utf8(file);
     size_t len;
