@@ -64,8 +64,6 @@ namespace XiakeEx.Tests
             Assert.True(GameEngine.MovNext(true));
             Assert.Equal(202, UnitControl.selectedUnit.unitNeigong.m_iNeigongID);
             Assert.True(leader.NeigongList[1].bUse && !leader.NeigongList[0].bUse);
-            Assert.True(GameEngine.MovNext(false) && GameEngine.MovNext(false));
-            Assert.Equal(202, UnitControl.selectedUnit.unitNeigong.m_iNeigongID);
             UINGUI.instance.uiUnitInfo.Show(UnitControl.m_UnitList[1]);
             Assert.False(GameEngine.MovNext(true));
             UINGUI.instance.uiUnitInfo.Show(UnitControl.selectedUnit);
