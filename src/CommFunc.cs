@@ -261,8 +261,8 @@ namespace XiakeEx
         public static object RunPriMethod(object obj, string sMethodName, params object[] aParam)
         {
             Type t = obj.GetType();
-            MethodInfo fi = t.GetMethod(sMethodName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic);
-            return fi.Invoke(obj, aParam);
+            MethodInfo mi = t.GetMethod(sMethodName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic);
+            return mi.Invoke(obj, aParam);
         }
 
         #endregion // Reflection 
@@ -492,12 +492,12 @@ namespace XiakeEx
                 return lpDefault.ToString();
             }
 
-            string m_strFilePath = GetDefaultPath() + m_sIniFileName;
-            string m_strSection = m_sIniSection;
+            string sFilePath = GetDefaultPath() + m_sIniFileName;
+            string sSection = m_sIniSection;
             // Values longer than the buffer come back truncated.
-            StringBuilder strCmdLine = new StringBuilder(128);
-            GetPrivateProfileString(m_strSection, KeyName, lpDefault.ToString(), strCmdLine, strCmdLine.Capacity, m_strFilePath);
-            return strCmdLine.ToString();
+            StringBuilder sbValue = new StringBuilder(128);
+            GetPrivateProfileString(sSection, KeyName, lpDefault.ToString(), sbValue, sbValue.Capacity, sFilePath);
+            return sbValue.ToString();
         }
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Unicode)]
@@ -510,8 +510,8 @@ namespace XiakeEx
                 return 0;
             }
 
-            string m_strFilePath = GetDefaultPath() + m_sIniFileName;
-            string m_strSection = m_sIniSection;
+            string sFilePath = GetDefaultPath() + m_sIniFileName;
+            string sSection = m_sIniSection;
             string strValue = lpValue.ToString();
 
             // Bools are stored as "1" or "0", not "True" or "False".
@@ -521,7 +521,7 @@ namespace XiakeEx
             }
 
             // Returns 0 for an empty key and nonzero when the write succeeds.
-            return WritePrivateProfileString(m_strSection, KeyName, strValue, m_strFilePath);
+            return WritePrivateProfileString(sSection, KeyName, strValue, sFilePath);
         }
 
         #endregion // Ini

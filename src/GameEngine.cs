@@ -228,7 +228,7 @@ namespace XiakeEx
         /// <summary>
         /// 游標移動到 wgSkill
         /// </summary>
-        private static void LelOnHover(GameObject go, bool isOver)
+        private static void SkillOnHover(GameObject go, bool isOver)
         {
             // Leaving the skill clears the hovered node, so delete and reorder only act while the
             // cursor or key selection is on a skill.
@@ -375,8 +375,8 @@ namespace XiakeEx
             UICharacter uiChar = GetUICharacter();
             if (uiChar == null) return false;
 
-            object objTalent = CommFunc.GetPriField(uiChar, sName);
-            List<WgGroupSkill> nodeList = (List<WgGroupSkill>)objTalent;
+            object objList = CommFunc.GetPriField(uiChar, sName);
+            List<WgGroupSkill> nodeList = (List<WgGroupSkill>)objList;
 
             foreach (WgGroupSkill nodeGp in nodeList)
             {
@@ -384,8 +384,8 @@ namespace XiakeEx
                 // Both hover and key selection are hooked, so keyboard navigation also sets the
                 // hovered skill. The handlers are added with +=, so each successful call adds one
                 // more subscription.
-                control.OnHover += LelOnHover;
-                control.OnKeySelect += LelOnHover;
+                control.OnHover += SkillOnHover;
+                control.OnKeySelect += SkillOnHover;
 
             }
             return true;
@@ -491,8 +491,8 @@ namespace XiakeEx
         public static List<CharacterData> GetTeamList()
         {
             object objTeam = TeamStatus.m_Instance;
-            List<CharacterData> lsNewSkill = (List<CharacterData>)CommFunc.GetPriField(objTeam, "m_TeamMemberList");
-            return lsNewSkill;
+            List<CharacterData> lsTeam = (List<CharacterData>)CommFunc.GetPriField(objTeam, "m_TeamMemberList");
+            return lsTeam;
         }
 
         private static CharacterData GetTeamFirst()
@@ -786,7 +786,7 @@ namespace XiakeEx
             if (gameObject1 == null) { return; }
 
             Vector3 vec = gameObject1.transform.localPosition;
-            Quaternion rod = gameObject1.transform.localRotation;
+            Quaternion rot = gameObject1.transform.localRotation;
 
             UnityEngine.Object original = Game.g_ModelBundle.Load(sModelPrefab) as GameObject;
             if (original == null) { return; }
@@ -802,7 +802,7 @@ namespace XiakeEx
             gameObject2.transform.parent = gameObject1.transform.parent;
 
             gameObject2.transform.localPosition = vec;
-            gameObject2.transform.localRotation = rod;
+            gameObject2.transform.localRotation = rot;
 
             // A non-player model is only scaled. The old object is kept, and nothing below runs.
             if (!bPlayer)
@@ -884,14 +884,14 @@ namespace XiakeEx
             plc.ReSetMoveDate();
 
             // 放大模型若有刀光剪影，得關了它
-            MeleeWeaponTrail[] n = gameObject2.GetComponents<MeleeWeaponTrail>();
-            foreach (MeleeWeaponTrail trail in n)
+            MeleeWeaponTrail[] arTrail = gameObject2.GetComponents<MeleeWeaponTrail>();
+            foreach (MeleeWeaponTrail trail in arTrail)
             {
                 trail.Emit = false;
             }
             // GetComponentsInChildren also returns components on the root itself.
-            n = gameObject2.GetComponentsInChildren<MeleeWeaponTrail>();
-            foreach (MeleeWeaponTrail trail in n)
+            arTrail = gameObject2.GetComponentsInChildren<MeleeWeaponTrail>();
+            foreach (MeleeWeaponTrail trail in arTrail)
             {
                 trail.Emit = false;
             }
@@ -905,7 +905,7 @@ namespace XiakeEx
         /// </summary>
         /// <param name="nEvID"></param>
         /// <returns></returns>
-        private static QuestNode GetGetBigMapEvent(int nEvID)
+        private static QuestNode GetBigMapEventNode(int nEvID)
         {
             // 事件 1: Index 0.
             int nIdx = nEvID - 1;
@@ -925,7 +925,7 @@ namespace XiakeEx
         /// <returns></returns>
         public static bool IsBigMapEventOpen(int nEvID)
         {
-            return GetGetBigMapEvent(nEvID) != null;
+            return GetBigMapEventNode(nEvID) != null;
 
         }
 
@@ -936,7 +936,7 @@ namespace XiakeEx
         /// <returns></returns>
         public static string GetBigMapEventName(int nEvID)
         {
-            QuestNode qn = GetGetBigMapEvent(nEvID);
+            QuestNode qn = GetBigMapEventNode(nEvID);
             if (qn == null) { return ""; }
             return qn.m_strQuestName;
         }
@@ -997,7 +997,7 @@ namespace XiakeEx
         /// <returns></returns>
         public static bool RunBigMapEvent(int nEvID)
         {
-            QuestNode qn = GetGetBigMapEvent(nEvID);
+            QuestNode qn = GetBigMapEventNode(nEvID);
             if (qn == null) { return false; }
 
 
@@ -1049,27 +1049,27 @@ namespace XiakeEx
             if (GameEngine.audioClip == null)
             {
                 path = CommFunc.GetDefaultPath();
-                WWW s = new WWW("file:///" + path + "/test.ogg");
-                GameEngine.audioClip = s.audioClip;
+                WWW www = new WWW("file:///" + path + "/test.ogg");
+                GameEngine.audioClip = www.audioClip;
             }
             audioClip = GameEngine.audioClip;
-            float nSecond = audioClip.length;
+            float fSecond = audioClip.length;
 
             // 把播放器藏起來
             if (SoundPlayer == null) SoundPlayer = new GameObject("SoundPlayer");
 
-            AudioSource source2 = SoundPlayer.GetComponent<AudioSource>();
-            if (source2 == null) source2 = SoundPlayer.AddComponent<AudioSource>();
+            AudioSource source = SoundPlayer.GetComponent<AudioSource>();
+            if (source == null) source = SoundPlayer.AddComponent<AudioSource>();
 
             // An effectively infinite minimum distance means no distance falloff. Ignoring the
             // listener volume makes m_fSoundValue the only volume control.
-            source2.minDistance = float.MaxValue;
-            source2.playOnAwake = false;
-            source2.volume = GameGlobal.m_fSoundValue;
-            source2.ignoreListenerVolume = true;
-            source2.clip = audioClip;
-            source2.loop = false;
-            source2.Play();
+            source.minDistance = float.MaxValue;
+            source.playOnAwake = false;
+            source.volume = GameGlobal.m_fSoundValue;
+            source.ignoreListenerVolume = true;
+            source.clip = audioClip;
+            source.loop = false;
+            source.Play();
 
             return true;
         }
@@ -1158,11 +1158,11 @@ namespace XiakeEx
             PlayerFSM plFsm = GetPlayerFSM();
             if (plFsm == null) { return; }
 
-            Transform m_Transform = (Transform)CommFunc.GetPriField(plFsm, "m_Transform");
-            Vector3 m_DestPosition = (Vector3)CommFunc.GetPriField(plFsm, "m_DestPosition");
+            Transform transform = (Transform)CommFunc.GetPriField(plFsm, "m_Transform");
+            Vector3 destPosition = (Vector3)CommFunc.GetPriField(plFsm, "m_DestPosition");
             // The player is placed directly at the current move destination. Stopping and
             // resetting afterwards keeps the FSM from walking there again.
-            m_Transform.position = m_DestPosition;
+            transform.position = destPosition;
 
             plFsm.StopMove();
             plFsm.ReSetMoveDate();

@@ -289,8 +289,8 @@ namespace XiakeEx
             // placement and when not forced. Every other case resets the time scale to 1.
             if (SpeedCtrl && GameGlobal.m_bBattle && !GameControlTB.IsUnitPlacementState() && !bForceToOne)
             {
-                float iSpeed = CommFunc.ToHalf(GameControlTB.IsPlayerTurn() ? MyRndSpeed : EmyRndSpeed);
-                Time.timeScale = iSpeed;
+                float fSpeed = CommFunc.ToHalf(GameControlTB.IsPlayerTurn() ? MyRndSpeed : EmyRndSpeed);
+                Time.timeScale = fSpeed;
                 return;
             }
             Time.timeScale = 1.0f;
@@ -614,9 +614,9 @@ namespace XiakeEx
             var mngr = Heluo.Wulin.NpcDataManager.Singleton;
             Type ty = mngr.GetType();
             // Depends on the private field name m_NpcDataNodeList in NpcDataManager.
-            var prop = ty.GetField("m_NpcDataNodeList", BindingFlags.NonPublic | BindingFlags.Instance);
+            var fi = ty.GetField("m_NpcDataNodeList", BindingFlags.NonPublic | BindingFlags.Instance);
 
-            var dt = (List<NpcDataNode>)prop.GetValue(mngr);
+            var dt = (List<NpcDataNode>)fi.GetValue(mngr);
             return dt;
         }
 
@@ -631,13 +631,13 @@ namespace XiakeEx
             for (int i = 0; i < arData.Count; i++)
             {
                 int iNpcId = arData[i].m_iNpcID;
-                var iData = GetData(iNpcId);
-                if (iData == null) continue;
-                arData[i] = iData;
+                var data = GetData(iNpcId);
+                if (data == null) continue;
+                arData[i] = data;
                 CharacterData cd = NPC.m_instance.GetCharacterData(iNpcId);
                 if (cd != null)
                 {
-                    cd._NpcDataNode = iData;
+                    cd._NpcDataNode = data;
                 }
             }
         }

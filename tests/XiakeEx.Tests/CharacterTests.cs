@@ -34,11 +34,11 @@ namespace XiakeEx.Tests
         {
             clsNpcDataNodeMngr mngr = new clsNpcDataNodeMngr();
             mngr.Load();
-            Assert.Same(Npc(210001)._NpcDataNode, mngr.GetData(210001));
+            Assert.Same(Npc(World.c_LeaderID)._NpcDataNode, mngr.GetData(World.c_LeaderID));
             CommFunc.ObjToXmlFile(new List<NpcDataNode>(), s_NpcFile);
             mngr = new clsNpcDataNodeMngr();
             mngr.Load();
-            Assert.Same(Npc(210001)._NpcDataNode, mngr.GetData(210001));
+            Assert.Same(Npc(World.c_LeaderID)._NpcDataNode, mngr.GetData(World.c_LeaderID));
             Assert.Null(mngr.GetData(999));
             mngr.Delete();
             Assert.False(File.Exists(s_NpcFile));
@@ -60,7 +60,7 @@ namespace XiakeEx.Tests
             Cfg.RankListCnt = 2;
             GameEngine.RankList();
             Assert.Equal(" 2 杜天衡   HP [c][405600]1500[/c] / SP [c][808000]850[/c] *\n", Talk);
-            Assert.Equal((0, 2350), (Npc(400001).GetRank(), Npc(210001).GetRank()));
+            Assert.Equal((0, 2350), (Npc(400001).GetRank(), Npc(World.c_LeaderID).GetRank()));
             GameParam.m_bPlayerBusy = true;
             Cfg.RankListCnt = 1;
             GameEngine.RankList();
@@ -76,7 +76,7 @@ namespace XiakeEx.Tests
             Assert.Single(clsTalkMngr.GetMapTalkTypeNodeList(), n => n.m_strTalkGroupID == "ExtraTalk");
             List<MapTalkNode> ls = Game.MapTalkData.GetMapTalkTypeNode("ExtraTalk").m_MapTalkNodeList;
             Assert.Equal(new string[] { "a\nb\nc\nd\n", "e\nf\n" }, ls.ConvertAll(n => n.m_strManager));
-            Assert.Equal(100134, ls[1].m_iNpcID);
+            Assert.Equal(World.c_TalkNpcID, ls[1].m_iNpcID);
             Assert.Equal("a\nb\nc\nd\n--\ne\nf\n", Talk);
         }
 
