@@ -379,7 +379,7 @@ namespace XiakeEx
         /// </summary>
         public static float ToHalf(int nNum)
         {
-            float fNum = (float)nNum;
+            float fNum = nNum;
             return 1.0f + fNum / 2;
         }
 
@@ -609,7 +609,7 @@ namespace XiakeEx
             // root element.
             ns.Add("", "");
             // Uses the runtime type, so a derived object is written with its own members.
-            XmlSerializer serializer = new XmlSerializer(obj.GetType()); ;
+            XmlSerializer serializer = new XmlSerializer(obj.GetType());
 
             try
             {

@@ -591,13 +591,11 @@ namespace XiakeEx
 
             int nEnemyHP = 0;
             int nTeamCnt = 0;
-            int nTeamHP = 0;
 
             foreach (UnitTB unit in UnitControl.GetAllUnit())
             {
                 if (GameControlTB.IsPlayerFaction(unit.factionID))
                 {
-                    int iUnitID = unit.iUnitID;
                     nTeamCnt++;
                 }
                 else

@@ -303,8 +303,7 @@ namespace XiakeEx
         {
             get
             {
-                var iPtr = CommFunc.GetFnPtr(typeof(Heluo.Wulin.BigMapNode), "Start");
-                var iCurPtr = iPtr;
+                var iCurPtr = CommFunc.GetFnPtr(typeof(Heluo.Wulin.BigMapNode), "Start");
                 // Inspects the byte at a fixed offset inside BigMapNode.Start. Only the two
                 // recognised values count, and any other value reads as off.
                 iCurPtr += 0xD0;
@@ -320,9 +319,7 @@ namespace XiakeEx
             }
             set
             {
-                bool bVal = value;
-                var iPtr = CommFunc.GetFnPtr(typeof(Heluo.Wulin.BigMapNode), "Start");
-                var iCurPtr = iPtr;
+                var iCurPtr = CommFunc.GetFnPtr(typeof(Heluo.Wulin.BigMapNode), "Start");
                 iCurPtr += 0xD0;
                 var arCur = new byte[6];
                 CommFunc.ReadMemory(iCurPtr, arCur);
@@ -330,7 +327,7 @@ namespace XiakeEx
                 // unexpected code at this address is left untouched.
                 if (arCur[0] != 0x74 && arCur[0] != 0x90)
                     return;
-                if (bVal)
+                if (value)
                 {
                     // 90 90
                     arCur = new byte[] { 0x90, 0x90, 0xC6, 0x47, 0x34, 0x01 };
@@ -412,9 +409,8 @@ namespace XiakeEx
         /// </summary>
         static bool HasInnerFnChg(Type t, string sFnName)
         {
-            var iPtr = CommFunc.GetFnPtr(t, sFnName);
+            var iCurPtr = CommFunc.GetFnPtr(t, sFnName);
             var arCur = new byte[1];
-            var iCurPtr = iPtr;
             CommFunc.ReadMemory(iCurPtr, arCur);
             return arCur[0] != 0x55;
         }
@@ -426,8 +422,7 @@ namespace XiakeEx
         /// </summary>
         static void ChgInnerFn(Type t, string sFnName, bool bChg, byte[] aDst, byte[] aSrc)
         {
-            var iPtr = CommFunc.GetFnPtr(t, sFnName);
-            var iCurPtr = iPtr;
+            var iCurPtr = CommFunc.GetFnPtr(t, sFnName);
             // 禁用逻辑函数
             var arCur = new byte[aSrc.Length];
             CommFunc.ReadMemory(iCurPtr, arCur); //PUSH EBP
