@@ -780,41 +780,41 @@ namespace XiakeEx
                 sModelPrefab += "_ModelPrefab";
             }
 
-            GameObject gameObject1 = GetPlayer();
-            if (gameObject1 == null) { return; }
+            GameObject goOld = GetPlayer();
+            if (goOld == null) { return; }
 
-            Vector3 vec = gameObject1.transform.localPosition;
-            Quaternion rot = gameObject1.transform.localRotation;
+            Vector3 vec = goOld.transform.localPosition;
+            Quaternion rot = goOld.transform.localRotation;
 
             UnityEngine.Object original = Game.g_ModelBundle.Load(sModelPrefab) as GameObject;
             if (original == null) { return; }
 
-            GameObject gameObject2 = UnityEngine.Object.Instantiate(original, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
-            gameObject2.name = original.name;
-            gameObject2.tag = bPlayer ? "Player" : "Npc";
-            gameObject2.layer = 8;
+            GameObject goNew = UnityEngine.Object.Instantiate(original, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+            goNew.name = original.name;
+            goNew.tag = bPlayer ? "Player" : "Npc";
+            goNew.layer = 8;
 
-            gameObject2.transform.localEulerAngles = new Vector3(0f, GameGlobal.m_fDir, 0f);
+            goNew.transform.localEulerAngles = new Vector3(0f, GameGlobal.m_fDir, 0f);
             // The parent is set before localPosition and localRotation are copied, so the copied
             // local values are relative to the same parent as the old object.
-            gameObject2.transform.parent = gameObject1.transform.parent;
+            goNew.transform.parent = goOld.transform.parent;
 
-            gameObject2.transform.localPosition = vec;
-            gameObject2.transform.localRotation = rot;
+            goNew.transform.localPosition = vec;
+            goNew.transform.localRotation = rot;
 
             // A non-player model is only scaled. The old object is kept, and nothing below runs.
             if (!bPlayer)
             {
                 int nModelScale = CfgMain.ModelScale;
                 float fScale = CommFunc.ToHalf(nModelScale);
-                gameObject2.transform.localScale *= fScale;
+                goNew.transform.localScale *= fScale;
 
                 return;
             }
 
-            MakeSurePlayer(gameObject2);
-            PlayerController plc = gameObject2.GetComponent<PlayerController>();
-            NpcCollider npcCollider = gameObject2.GetComponent<NpcCollider>();
+            MakeSurePlayer(goNew);
+            PlayerController plc = goNew.GetComponent<PlayerController>();
+            NpcCollider npcCollider = goNew.GetComponent<NpcCollider>();
             if (plc != null)
             {
                 plc.m_strModelName = GameGlobal.m_strMainPlayer;
@@ -831,11 +831,11 @@ namespace XiakeEx
             MakeSurePortalEffect(plc);
             // Destroy takes effect only at the end of the frame in Unity. Deactivating first stops
             // the old object from acting this frame and from being found by tag.
-            gameObject1.SetActive(false);
-            UnityEngine.Object.Destroy(gameObject1);
+            goOld.SetActive(false);
+            UnityEngine.Object.Destroy(goOld);
 
             ShowMsg("Created");
-            lastGameObject = gameObject2;
+            lastGameObject = goNew;
 
         }
 
@@ -862,15 +862,15 @@ namespace XiakeEx
         /// <summary>
         /// 用它才能動
         /// </summary>
-        /// <param name="gameObject2"></param>
-        private static bool MakeSurePlayer(GameObject gameObject2)
+        /// <param name="goPlayer"></param>
+        private static bool MakeSurePlayer(GameObject goPlayer)
         {
-            PlayerController plc = gameObject2.GetComponent<PlayerController>();
+            PlayerController plc = goPlayer.GetComponent<PlayerController>();
             if (plc == null)
             {
                 // A CharacterController is added only together with a newly added
                 // PlayerController.
-                plc = (PlayerController)gameObject2.AddComponent(typeof(PlayerController));
+                plc = (PlayerController)goPlayer.AddComponent(typeof(PlayerController));
                 plc.gameObject.AddComponent(typeof(CharacterController));
             }
 
@@ -882,13 +882,13 @@ namespace XiakeEx
             plc.ReSetMoveDate();
 
             // 放大模型若有刀光剪影，得關了它
-            MeleeWeaponTrail[] arTrail = gameObject2.GetComponents<MeleeWeaponTrail>();
+            MeleeWeaponTrail[] arTrail = goPlayer.GetComponents<MeleeWeaponTrail>();
             foreach (MeleeWeaponTrail trail in arTrail)
             {
                 trail.Emit = false;
             }
             // GetComponentsInChildren also returns components on the root itself.
-            arTrail = gameObject2.GetComponentsInChildren<MeleeWeaponTrail>();
+            arTrail = goPlayer.GetComponentsInChildren<MeleeWeaponTrail>();
             foreach (MeleeWeaponTrail trail in arTrail)
             {
                 trail.Emit = false;
